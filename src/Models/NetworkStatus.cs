@@ -1,0 +1,17 @@
+/*
+ * Network connection kinds: Unknown is -1, NoNetwork 0, and the rest count upward from 1.
+ */
+namespace SoltaRel.Models
+{
+	internal enum NetworkStatus
+	{
+		Unknown = -1, // 0xFFFFFFFF
+		NoNetwork,
+		NetworkAvailable,
+		Wifi,
+		CellNetwork,
+		CellEdgeNetwork,
+		Cell3GNetwork,
+		Cell4GNetwork
+	}
+}
