@@ -9,8 +9,7 @@ namespace SoltaRel.Models
 {
 	[Activatable(typeof(IParameterFactory), 589824u)]
 	[Version(589824u)]
-	public sealed class Parameter : IParameterClass
+	public sealed partial class Parameter : IParameterClass
 	{
-		public extern Parameter([global::System.Runtime.InteropServices.In] string name, [global::System.Runtime.InteropServices.In] string paramvalue);
 	}
 }

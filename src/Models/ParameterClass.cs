@@ -1,6 +1,6 @@
 namespace SoltaRel.Models
 {
-    public sealed class ParameterClass : IParameterClass
+    public sealed partial class Parameter : IParameterClass
     {
         private const int MaxStringLength = 255;
 
@@ -9,11 +9,11 @@ namespace SoltaRel.Models
         string _value;
 
         //methods
-        internal ParameterClass()
+        internal Parameter()
         {
         }        
 
-        public ParameterClass(string name, string paramvalue)
+        public Parameter(string name, string paramvalue)
         {
             Name = name;
             Value = paramvalue;

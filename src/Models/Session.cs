@@ -61,7 +61,7 @@ namespace SoltaRel.Models
             this.PageViewCount = 0;
             this.Jailbroken = -1;
             this.Cracked = -1;
-            this.UserGender = Activity.Unknown;
+            this.UserGender = InternalGender.Unknown;
             this.EventLogs = new List<EventLog>();
             this.EventLogComplete = true;
             this.NumErrors = 0;
@@ -166,7 +166,7 @@ namespace SoltaRel.Models
         /// <summary>
         /// Gender of the current user (allowing the developer to save this cross session)
         /// </summary>
-        public Activity UserGender { get; set; }
+        public InternalGender UserGender { get; set; }
 
         /// <summary>
         /// Birthdate of the user (allowing the developer to save this cross session)
@@ -260,7 +260,7 @@ namespace SoltaRel.Models
             this.PageViewCount = reader.ReadInt32();
             this.Jailbroken = reader.ReadSByte();
             this.Cracked = reader.ReadSByte();
-            this.UserGender = (Activity) Convert.ToInt16(reader.ReadSByte());
+            this.UserGender = (InternalGender) Convert.ToInt16(reader.ReadSByte());
             bool hasUserBirthdate = reader.ReadBoolean();
             if (hasUserBirthdate)
             {

@@ -6,8 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
-using Windows.ApplicationModel.Store;
-using Windows.Devices.Geolocation;
 using Windows.Storage;
 using System.Threading;
 using Windows.System.Profile;
