@@ -34,10 +34,11 @@ namespace SoltaRel.ReportServer
             while (true)
             {
                 HttpListenerContext context = listener.GetContext();
-                var body = new MemoryStream();
-                context.Request.InputStream.CopyTo(body);
+                var stream = new MemoryStream();
+                context.Request.InputStream.CopyTo(stream);
+                byte[] body = stream.ToArray();
                 ReportHeader header = context.Request.HttpMethod == "POST" && context.Request.Url.AbsolutePath == "/aar.do"
-                    ? ReportHeader.TryRead(body.ToArray())
+                    ? ReportHeader.TryRead(body)
                     : null;
                 if (header != null && header.Version == ReportProtocolVersion && header.ApiKey.Length > 0)
                 {
@@ -47,7 +48,7 @@ namespace SoltaRel.ReportServer
                         file = Path.Combine(args[1], "report_" + (++saved).ToString("D4") + ".bin");
                     }
                     while (File.Exists(file));
-                    File.WriteAllBytes(file, body.ToArray());
+                    File.WriteAllBytes(file, body);
                     context.Response.StatusCode = 200;
                     Console.WriteLine("Report " + Path.GetFileName(file) + ": protocol " + header.Version + ", API key '" + header.ApiKey
                         + "', app version '" + header.AppVersion + "', device '" + header.DeviceId + "', sessions " + header.Sessions
