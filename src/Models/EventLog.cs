@@ -101,7 +101,7 @@ namespace SoltaRel.Models
             writer.Write(Name);
             writer.WriteList<EventParameter>(Parameters);
             writer.Write((long)StartTime.ToUniversalTime().Subtract(SessionStartTime.ToUniversalTime()).TotalMilliseconds);
-            writer.Write((long)EndTime.ToUniversalTime().Subtract(StartTime.ToUniversalTime()).TotalMilliseconds);
+            writer.Write(Duration);
         }
 
         #endregion

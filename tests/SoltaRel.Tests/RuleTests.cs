@@ -68,6 +68,24 @@ namespace SoltaRel.Tests
         }
 
         [Fact]
+        public void TimedEventNeverEndedReadsBackWithDurationZero()
+        {
+            var session = new Session();
+            DateTime start = new DateTime(2026, 12, 18, 12, 0, 0).AddTicks(5000);
+            typeof(Session).GetProperty("StartTime").SetValue(session, start);
+            var video = new EventLog("Video", true, null);
+            video.StartTime = start.AddTicks(27000);
+            session.AddEventLog(video);
+
+            Session read = WindowsStorage.ConvertBinaryData<Session>(Write(session));
+
+            EventLog readVideo = Events(read).Single();
+            Assert.Equal("Video", readVideo.Name);
+            Assert.Equal(0, readVideo.Duration);
+            Assert.Equal(readVideo.StartTime, readVideo.EndTime);
+        }
+
+        [Fact]
         public void EventAndErrorListsKeepTheNewestUpToTheirCaps()
         {
             var session = new Session();
