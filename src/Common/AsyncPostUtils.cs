@@ -29,7 +29,7 @@ namespace SoltaRel.Common
                 // exception is only logged and Post returns null.
                 Debugger.Log("Start Post. URI:" + uri.AbsoluteUri + ". RequestDataSize:" + requestData.Length);
                 this._requestData = requestData;
-                var httpClient = new HttpClient();
+                using var httpClient = new HttpClient();
                 var postData = new ByteArrayContent(this._requestData);
                 // PostAsync completes normally for any status code, so error statuses reach
                 // ProcessHttpResponse rather than the catch block.

@@ -87,7 +87,7 @@ namespace SoltaRel.Models
         /// </summary>
         public string StoreName
         {
-            get { return Session.FilePrefix + this.StartTime.Ticks / 10000; }
+            get { return Session.FilePrefix + this.StartTime.ToUniversalTime().Ticks / 10000; }
         }
 
         /// <summary>
@@ -273,6 +273,7 @@ namespace SoltaRel.Models
             this.NumErrors = reader.ReadInt32();
 
             this.ErrorLogs = reader.ReadList<ErrorLog>(); 
+            reader.ReadUInt16(); // NumAdLogs
             Debugger.Log("Read Session: End.");
         } // end Read
 
@@ -405,7 +406,7 @@ namespace SoltaRel.Models
                     hours++;
                 }
 
-                timezone = "GMT" + ((hours < 0) ? "-" : "+") + Math.Abs(hours);
+                timezone = "GMT" + ((hours < 0) ? "-" : "+") + Math.Abs(hours) + ((offset.Minutes != 0) ? ":" + Math.Abs(offset.Minutes).ToString("00") : "");
             }
 
             return timezone;

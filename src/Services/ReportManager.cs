@@ -18,7 +18,7 @@ namespace SoltaRel.Services
 
         static ReportManager _instance;
 
-        private string uri = "http://reports.example/aar.do";
+        private string uri = secureUri;
 
         private IEnumerable<string> _reportedStoreNames;
 
@@ -132,6 +132,7 @@ namespace SoltaRel.Services
                 catch (Exception e)
                 {
                     Debugger.Log(Debugger.LogLevel.Error, "Failed to post session report. Exception:" + e.StackTrace);
+                    this._activeReportSubmissionTime = DateTime.MinValue;
                 }
             }
             else

@@ -150,6 +150,7 @@ namespace SoltaRel.Tests
 
             FieldInfo uri = typeof(ReportManager).GetField("uri", BindingFlags.NonPublic | BindingFlags.Instance);
             Assert.Equal("https://reports.example/aar.do", uri.GetValue(ReportManager.Current));
+            Assert.Equal("https://reports.example/aar.do", uri.GetValue(Activator.CreateInstance(typeof(ReportManager), true)));
         }
 
         [Theory]

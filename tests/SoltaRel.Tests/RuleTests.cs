@@ -42,6 +42,21 @@ namespace SoltaRel.Tests
             // Serialization version 1, then the app version's UTF-8 byte count, both big-endian.
             Assert.Equal(new byte[] { 0, 1, 0, 6 }, bytes.Take(4));
             Assert.Equal(session.StoreName, read.StoreName);
+            string zone = Environment.GetEnvironmentVariable("TZ");
+            string travelledName;
+            try
+            {
+                // Read back after the device has moved to another time zone, it keeps its name.
+                Environment.SetEnvironmentVariable("TZ", "Asia/Kolkata");
+                TimeZoneInfo.ClearCachedData();
+                travelledName = WindowsStorage.ConvertBinaryData<Session>(bytes).StoreName;
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+            }
+            Assert.Equal(session.StoreName, travelledName);
             Assert.Equal(5000, read.SessionLength);
             Assert.Equal("1.0-β", read.AppVersion);
             Assert.Equal("jörg", read.UserId);
@@ -65,6 +80,11 @@ namespace SoltaRel.Tests
             Assert.Equal(DateTime.MinValue, bare.UserBirthdate);
             Assert.Equal(InternalGender.Unknown, bare.UserGender);
             Assert.Equal(0, bare.NumEventLogCount);
+
+            var second = new Session();
+            var header = new ReportHeader("key", "1.0", session.StartTime, new List<Property>(), new List<Session> { session, second });
+            ReportHeader report = WindowsStorage.ConvertBinaryData<ReportHeader>(Write(header));
+            Assert.Equal(new[] { session.StoreName, second.StoreName }, report.Sessions.Select(s => s.StoreName));
         }
 
         [Fact]
@@ -181,10 +201,10 @@ namespace SoltaRel.Tests
             }
         }
 
-        private static byte[] Write(Session session)
+        private static byte[] Write(ICustomSerializable data)
         {
             var stream = new MemoryStream();
-            session.Write(new CustomBinaryWriter(stream));
+            data.Write(new CustomBinaryWriter(stream));
             return stream.ToArray();
         }
 
