@@ -31,7 +31,7 @@ namespace SoltaRel.Services
         /// <summary>
         /// Should be a unique ID that stays constant per device
         /// </summary>
-        private const string CurrentDeviceIdName = "Talvivik_CurrentDeviceIdName";
+        private const string CurrentDeviceIdKeyName = "Talvivik_CurrentDeviceIdName";
 
         /// <summary>
         /// Config setting of the number of seconds after the last CloseSession call that we ignore
@@ -66,7 +66,7 @@ namespace SoltaRel.Services
         /// <summary>
         /// Default value of the number of seconds after closing to wait for a restart before considering it a new session
         /// </summary>
-        public const int DefaultSessionContinueSessions = 10;
+        public const int DefaultSessionContinueSeconds = 10;
 
         /// <summary>
         /// Default to reporting on the end of a session
@@ -96,8 +96,8 @@ namespace SoltaRel.Services
         /// </summary>
         public static string CurrentDeviceId
         {
-            get { return PersistedSettingUtils.GetValueOrDefault<string>(CurrentDeviceIdName, string.Empty); }
-            set { PersistedSettingUtils.AddOrUpdateValue(CurrentDeviceIdName, value); }
+            get { return PersistedSettingUtils.GetValueOrDefault<string>(CurrentDeviceIdKeyName, string.Empty); }
+            set { PersistedSettingUtils.AddOrUpdateValue(CurrentDeviceIdKeyName, value); }
         }
 
         /// <summary>
@@ -120,7 +120,7 @@ namespace SoltaRel.Services
                     // ignore bad values (must have been stored manually into storage)
                 }
 
-                return Convert.ToDateTime(returnTimestamp);
+                return returnTimestamp;
             } // end get
 
             set
@@ -144,7 +144,7 @@ namespace SoltaRel.Services
         /// </summary>
         public static int SessionContinueSeconds
         {
-            get { return PersistedSettingUtils.GetValueOrDefault<int>(SessionContinueSecondsKeyName, PersistedSettings.DefaultSessionContinueSessions); }
+            get { return PersistedSettingUtils.GetValueOrDefault<int>(SessionContinueSecondsKeyName, PersistedSettings.DefaultSessionContinueSeconds); }
             set { PersistedSettingUtils.AddOrUpdateValue(SessionContinueSecondsKeyName, value); }
         }
 

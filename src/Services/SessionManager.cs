@@ -118,7 +118,7 @@ namespace SoltaRel.Services
                 });
                 
                 PersistedSettings.CurrentSessionStoreName = _session.StoreName;
-                PersistedSettings.SessionContinueSeconds = 10;
+                PersistedSettings.SessionContinueSeconds = PersistedSettings.DefaultSessionContinueSeconds;
                 Debugger.Log("Created new session:" + _session.StoreName);
             }
             else if (action == Action.End)
@@ -130,7 +130,7 @@ namespace SoltaRel.Services
 
         private void SetNetworkStatus()
         {
-            _instance.ActiveSession.NetworkStatus = Common.NetworkInformationUtils.GetNetworkStatus();
+            _instance.ActiveSession.NetworkStatus = NetworkInformationUtils.GetNetworkStatus();
         }
     }
 }
