@@ -48,15 +48,14 @@ namespace SoltaRel.Common
 
         public static async Task<string[]> GetAllFileNames(string path, string filePrefix)
         {
-            StorageFolder folder = Windows.Storage.ApplicationData.Current.LocalFolder;
-            folder = await folder.GetFolderAsync("Talvivik");
+            StorageFolder folder = ApplicationData.Current.LocalFolder;
+            folder = await folder.GetFolderAsync(path);
 
-            StorageFolder folder1 = folder;
-            if (folder1 == null)
+            if (folder == null)
             {
                 return null;
             }
-            IReadOnlyList<StorageFile> source = await folder1.GetFilesAsync();
+            IReadOnlyList<StorageFile> source = await folder.GetFilesAsync();
             if (source.Count == 0)
             {
                 return new string[0];
@@ -66,15 +65,8 @@ namespace SoltaRel.Common
             {
                 list.Add(item.DisplayName);
             }
-            IEnumerable<string> orderedEnumerable = (from fileName in list where fileName.StartsWith(filePrefix) select fileName).OrderBy((string x) => x);
-            string[] result = orderedEnumerable.ToArray<string>();
-            Debugger.Log(string.Concat(new object[]
-            {
-                "GetAllFileNames. Count:",
-                result.Count<string>(),
-                ". Files:",
-                string.Join(",", result)
-            }));
+            string[] result = (from fileName in list where fileName.StartsWith(filePrefix) select fileName).OrderBy(x => x).ToArray();
+            Debugger.Log("GetAllFileNames. Count:" + result.Length + ". Files:" + string.Join(",", result));
             return result;
         }
 
@@ -93,7 +85,7 @@ namespace SoltaRel.Common
             else
             {
                 IRandomAccessStream readStream = await file.OpenAsync(FileAccessMode.Read);
-                Stream stream = Task.Run<Stream>(() => readStream.AsStreamForRead()).Result;
+                Stream stream = readStream.AsStreamForRead();
                 try
                 {
                     if (stream == null)
@@ -102,15 +94,7 @@ namespace SoltaRel.Common
                     }
                     else
                     {
-                        BinaryReader binaryReader2 = new BinaryReader(stream);
-                        try
-                        {
-                            obj = WindowsStorage.GetObject<T>(stream);
-                        }
-                        finally
-                        {
-                            binaryReader2?.Dispose();
-                        }
+                        obj = WindowsStorage.GetObject<T>(stream);
                     }
                 }
                 finally
@@ -158,7 +142,7 @@ namespace SoltaRel.Common
                 else
                 {
                     IRandomAccessStream readStream = await file.OpenAsync(FileAccessMode.Read);
-                    Stream stream = Task.Run<Stream>(() => readStream.AsStreamForRead()).Result;
+                    Stream stream = readStream.AsStreamForRead();
                     try
                     {
                         if (stream == null)
@@ -167,14 +151,14 @@ namespace SoltaRel.Common
                         }
                         else
                         {
-                            BinaryReader binaryReader2 = new BinaryReader(stream);
+                            BinaryReader binaryReader = new BinaryReader(stream);
                             try
                             {
-                                result = binaryReader2.ReadBytes((int)stream.Length);
+                                result = binaryReader.ReadBytes((int)stream.Length);
                             }
                             finally
                             {
-                                binaryReader2?.Dispose();
+                                binaryReader?.Dispose();
                             }
                         }
                     }
@@ -250,7 +234,7 @@ namespace SoltaRel.Common
                 {
                     StorageFile file = await WindowsStorage._instance.FileSystem.CreateFileAsync(fileName, CreationCollisionOption.ReplaceExisting);
                     IRandomAccessStream writeStream = await file.OpenAsync(FileAccessMode.ReadWrite);
-                    Stream stream = Task.Run<Stream>(() => writeStream.AsStreamForWrite()).Result;
+                    Stream stream = writeStream.AsStreamForWrite();
                     try
                     {
                         CustomBinaryWriter customBinaryWriter = new CustomBinaryWriter(stream);

@@ -64,8 +64,7 @@ namespace SoltaRel.Services
         /// <returns></returns>
         public static async Task<List<Session>> GetAll()
         {
-            var list = await WindowsStorage.GetAll<Session>(BaseDir, "Session_");
-            return list;
+            return await WindowsStorage.GetAll<Session>(BaseDir, Session.FilePrefix);
         }
 
         /// <summary>
@@ -74,7 +73,7 @@ namespace SoltaRel.Services
         /// <returns>Null or a session</returns>
         public static async Task<Session> GetLatest()
         {
-            string[] filenames = await WindowsStorage.GetAllFileNames(BaseDir, "Session_");
+            string[] filenames = await WindowsStorage.GetAllFileNames(BaseDir, Session.FilePrefix);
             if (filenames.Count() > 0)
             {
                 Debugger.Log("Latest:" + filenames[filenames.Count() - 1]);
@@ -122,7 +121,7 @@ namespace SoltaRel.Services
             List<Session> sessions = new List<Session>();
 
             // get all sessions in storage
-            string[] filenames = await WindowsStorage.GetAllFileNames(BaseDir, "Session_");
+            string[] filenames = await WindowsStorage.GetAllFileNames(BaseDir, Session.FilePrefix);
 
             // convert
             string filename;
@@ -143,7 +142,7 @@ namespace SoltaRel.Services
         /// <returns></returns>
         private static async Task EnforceMaxSessionsStored()
         {
-            string[] filenames = await WindowsStorage.GetAllFileNames(BaseDir, "Session_");
+            string[] filenames = await WindowsStorage.GetAllFileNames(BaseDir, Session.FilePrefix);
 
             // if we have more than the maximum, we need to clean up
             if (filenames.Count() > PersistedSettings.MaxSessionsStored)
