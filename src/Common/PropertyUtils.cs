@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Windows.Security.ExchangeActiveSyncProvisioning;
 using Windows.Storage.Streams;
 using Windows.System.Profile;
 using Windows.Devices.Enumeration.Pnp;
@@ -34,14 +33,13 @@ namespace SoltaRel.Common
 
         public static bool TryGetTalvivikID(out Property property)
         {
-            HardwareToken token_ = HardwareIdentification.GetPackageSpecificToken(null);
-            IBuffer id = token_.Id;
+            HardwareToken token = HardwareIdentification.GetPackageSpecificToken(null);
+            IBuffer id = token.Id;
             DataReader dataReader = DataReader.FromBuffer(id);
             var result = new byte[id.Length];
             dataReader.ReadBytes(result);
             if (result != null)
             {
-                var easClientDeviceInformation = new EasClientDeviceInformation();
                 property = ToProperty("TalvivikId", result);
                 return true;
             }

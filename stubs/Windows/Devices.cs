@@ -1,7 +1,7 @@
 /*
  * Stand-in for the Windows Runtime's device identification, which does not exist on Linux: a
- * package token derived from this machine's id, the client device information, and the device
- * container of this machine with the manufacturer and model that its firmware (DMI) tells.
+ * package token derived from this machine's id, and the device container of this machine with the
+ * manufacturer and model that its firmware (DMI) tells.
  */
 using System.Collections.Generic;
 using System.IO;
@@ -37,16 +37,6 @@ namespace Windows.System.Profile
             string machineId = File.Exists(MachineIdFile) ? File.ReadAllText(MachineIdFile).Trim() : global::System.Environment.MachineName;
             return new HardwareToken(new Buffer(SHA256.HashData(Encoding.UTF8.GetBytes(machineId))));
         }
-    }
-}
-
-namespace Windows.Security.ExchangeActiveSyncProvisioning
-{
-    /// <summary>
-    /// The client device's information; the library only creates it.
-    /// </summary>
-    public sealed class EasClientDeviceInformation
-    {
     }
 }
 
