@@ -52,8 +52,7 @@ namespace SoltaRel.Common
                     }
                     // GetAttribute returns null when the Identity element lacks this attribute, so
                     // callers can also get null from this path.
-                    var attribValue = xmlReader.GetAttribute(attributeName);
-                    return attribValue;
+                    return xmlReader.GetAttribute(attributeName);
                 }
             }
             return null;

@@ -27,7 +27,7 @@ namespace SoltaRel.Common
         public sbyte ReadSByte()
         {
             sbyte _tempvalue = this._reader.ReadSByte();
-            Debugger.Log(Debugger.LogLevel.Trace, (int)_tempvalue + "(" + _tempvalue.GetType() + ")");
+            Debugger.Log(Debugger.LogLevel.Trace, _tempvalue + "(" + _tempvalue.GetType() + ")");
             return _tempvalue;
         }
 
@@ -103,7 +103,7 @@ namespace SoltaRel.Common
         {
             long milliseconds = this.ReadInt64(); //Talvivik java uses millisecond time.
             DateTime epochTime = new DateTime(1970, 01, 01); //Time epoch is 01-01-1970
-            DateTime dt = epochTime.Add(TimeSpan.FromMilliseconds(Convert.ToDouble(milliseconds))); //add the time from epoch converted to milliseconds.
+            DateTime dt = epochTime.Add(TimeSpan.FromMilliseconds(milliseconds)); //add the time from epoch converted to milliseconds.
             DateTime localTime = dt.ToLocalTime(); //Time from epoch is UTC compliant.
             return localTime;
         }

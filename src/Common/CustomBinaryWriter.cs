@@ -74,7 +74,7 @@ namespace SoltaRel.Common
             byte[] valueBytes = textEncoding.GetBytes(value);
             // The prefix is the UTF-8 byte count, not the character count: "héllo" is written as
             // 00 06 followed by six bytes.
-            this.Write((ushort)(valueBytes.Length));
+            this.Write((ushort)valueBytes.Length);
             this._writer.Write(valueBytes);
         }
 

@@ -47,7 +47,7 @@ namespace SoltaRel.Common
                 {
                     if (_localSettings.Values[key] != null)
                     {
-                        returnValue = (T)((Object)_localSettings.Values[key]);
+                        returnValue = (T)_localSettings.Values[key];
                     }
                     else
                     {

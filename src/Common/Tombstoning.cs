@@ -15,8 +15,7 @@ namespace SoltaRel.Common
 
         public static T Load<T>(string key)
         {
-            T value = PersistedSettingUtils.GetValueOrDefault<T>(key, default(T));
-            return value;
+            return PersistedSettingUtils.GetValueOrDefault<T>(key, default(T));
         }
     }
 }

@@ -260,7 +260,7 @@ namespace SoltaRel.Models
             this.PageViewCount = reader.ReadInt32();
             this.Jailbroken = reader.ReadSByte();
             this.Cracked = reader.ReadSByte();
-            this.UserGender = (InternalGender) Convert.ToInt16(reader.ReadSByte());
+            this.UserGender = (InternalGender) reader.ReadSByte();
             bool hasUserBirthdate = reader.ReadBoolean();
             if (hasUserBirthdate)
             {
@@ -400,7 +400,7 @@ namespace SoltaRel.Models
             if (TimeZoneInfo.Local != null)
             {
                 TimeSpan offset = TimeZoneInfo.Local.BaseUtcOffset;
-                var hours = (int)decimal.Truncate(Convert.ToDecimal(offset.TotalHours));
+                var hours = offset.Hours;
                 if (TimeZoneInfo.Local.IsDaylightSavingTime(DateTime.Now))
                 {
                     hours++;

@@ -89,7 +89,7 @@ namespace SoltaRel.Services
                     {
 
                         Debugger.Log("Sessions to send:" + sessions.Count);
-                        this._reportedStoreNames = sessions.Select((Session s) => s.StoreName);
+                        this._reportedStoreNames = sessions.Select(s => s.StoreName);
 
                         lastSession = sessions[sessions.Count - 1];
                         Debugger.Log("LastSession:" + lastSession.StoreName);
