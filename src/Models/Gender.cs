@@ -8,7 +8,7 @@ namespace SoltaRel.Models
 	[Windows.Foundation.Metadata.Version(589824u)]
 	public enum Gender
 	{
-		Unknown = -1, // 0xFFFFFFFF
+		Unknown = -1,
 		Female,
 		Male
 	}

@@ -5,7 +5,7 @@ namespace SoltaRel.Models
 {
 	internal enum NetworkStatus
 	{
-		Unknown = -1, // 0xFFFFFFFF
+		Unknown = -1,
 		NoNetwork,
 		NetworkAvailable,
 		Wifi,

@@ -196,9 +196,9 @@ namespace SoltaRel.Models
             APIKey = reader.ReadString();
             AppVersion = reader.ReadString();
             reader.ReadUInt16(); // id type
-            TalvivikID = reader.ReadString(); // user id
-            InitialTimeStamp = reader.ReadTalvivikTimeStamp(); // start time
-            SessionTimeStamp = reader.ReadTalvivikTimeStamp(); // start time
+            TalvivikID = reader.ReadString(); // device id
+            InitialTimeStamp = reader.ReadTalvivikTimeStamp(); // first use time
+            SessionTimeStamp = reader.ReadTalvivikTimeStamp(); // session start time
             Properties = reader.ReadList<Property>();
             Sessions = reader.ReadList<Session>();
             Debugger.Log("Read ReportHeader: End.");
