@@ -80,7 +80,7 @@ namespace SoltaRel.Common
 
         public void WriteTalvivikTimeStamp(DateTime time)
         {
-            //Talvivik Java code uses time in miliseconds since 1970 in UTC format.
+            //Talvivik Java code uses time in milliseconds since 1970 in UTC format.
             DateTime timeInUTC = time.ToUniversalTime();
             DateTime epochTime = new DateTime(1970, 01, 01); //Time epoch is 01-01-1970
             // Subtracting the epoch, which has no Kind, compares raw ticks, so the epoch is

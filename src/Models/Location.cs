@@ -37,7 +37,7 @@ namespace SoltaRel.Models
         /// </summary>
         /// <param name="latitude">Latitude of location data</param>
         /// <param name="longitude">Longitude of location data</param>
-        /// <param name="accuracy">Aaccuracy of location data</param>
+        /// <param name="accuracy">Accuracy of location data</param>
         public Location(double latitude, double longitude, float accuracy)
         {
             Latitude = latitude;

@@ -184,7 +184,7 @@ namespace SoltaRel.Models
         public bool EventLogComplete { get; set; }
 
         /// <summary>
-        /// Number of errors that occured during a session
+        /// Number of errors that occurred during a session
         /// </summary>
         public int NumErrors { get; set; }
 
@@ -376,7 +376,7 @@ namespace SoltaRel.Models
         } // end AddErrorLog
 
         /// <summary>
-        /// Based on the user's age, set an artifical birthdate by subtracting age from the current date
+        /// Based on the user's age, set an artificial birthdate by subtracting age from the current date
         /// </summary>
         /// <param name="age">User's age</param>
         public void SetAge(int age)

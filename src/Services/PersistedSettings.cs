@@ -167,7 +167,7 @@ namespace SoltaRel.Services
         }
 
         /// <summary>
-        /// API Key to indentify the developer and platform
+        /// API Key to identify the developer and platform
         /// </summary>
         public static string APIKey
         {
