@@ -74,10 +74,10 @@ namespace SoltaRel.Services
         public static async Task<Session> GetLatest()
         {
             string[] filenames = await WindowsStorage.GetAllFileNames(BaseDir, Session.FilePrefix);
-            if (filenames.Count() > 0)
+            if (filenames.Length > 0)
             {
-                Debugger.Log("Latest:" + filenames[filenames.Count() - 1]);
-                return await WindowsStorage.Get<Session>(BaseDir, filenames[filenames.Count() - 1]);
+                Debugger.Log("Latest:" + filenames[filenames.Length - 1]);
+                return await WindowsStorage.Get<Session>(BaseDir, filenames[filenames.Length - 1]);
             }
             else
             {
@@ -145,11 +145,11 @@ namespace SoltaRel.Services
             string[] filenames = await WindowsStorage.GetAllFileNames(BaseDir, Session.FilePrefix);
 
             // if we have more than the maximum, we need to clean up
-            if (filenames.Count() > PersistedSettings.MaxSessionsStored)
+            if (filenames.Length > PersistedSettings.MaxSessionsStored)
             {
-                for (int i = 0; i < filenames.Count() - PersistedSettings.MaxSessionsStored; i++)
+                for (int i = 0; i < filenames.Length - PersistedSettings.MaxSessionsStored; i++)
                 {
-                    string filename = filenames.ElementAt(i);
+                    string filename = filenames[i];
                     Debugger.Log("EnforceMaxSessionsStored. Remove:" + filename);
 
                     // delete the session
